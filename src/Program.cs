@@ -23,7 +23,7 @@ namespace RootCertInstaller
                     var cert = new X509Certificate2(certData);
 
                     // The store is opened read-write because Add needs write access.
-                    var store = new X509Store(storeName,storeLocation);
+                    using var store = new X509Store(storeName,storeLocation);
                     store.Open(OpenFlags.ReadWrite);
                     store.Add(cert);
                     store.Close();
