@@ -48,7 +48,7 @@ namespace RootCertInstaller.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized resource of t&lt;byte[]&gt; type.
+        ///   Looks up a localized resource of type System.Byte[].
         /// </summary>
         public static byte[] Zalrinia_CA_2018 {
             get {
@@ -58,7 +58,7 @@ namespace RootCertInstaller.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized resource of t&lt;byte[]&gt; type.
+        ///   Looks up a localized resource of type System.Byte[].
         /// </summary>
         public static byte[] Zalrinia_Sub_CA_for_Class_1_Certificate_2018 {
             get {
@@ -68,7 +68,7 @@ namespace RootCertInstaller.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized resource of t&lt;byte[]&gt; type.
+        ///   Looks up a localized resource of type System.Byte[].
         /// </summary>
         public static byte[] Zalrinia_Sub_CA_for_Class_2_Certificate_2018 {
             get {
@@ -78,7 +78,7 @@ namespace RootCertInstaller.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized resource of t&lt;byte[]&gt; type.
+        ///   Looks up a localized resource of type System.Byte[].
         /// </summary>
         public static byte[] Zalrinia_Sub_CA_for_Class_2_Certificate_2022 {
             get {
@@ -88,7 +88,7 @@ namespace RootCertInstaller.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized resource of t&lt;byte[]&gt; type.
+        ///   Looks up a localized resource of type System.Byte[].
         /// </summary>
         public static byte[] Zalrinia_Sub_CA_for_Class_2_eSign_2018 {
             get {
@@ -98,7 +98,7 @@ namespace RootCertInstaller.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized resource of t&lt;byte[]&gt; type.
+        ///   Looks up a localized resource of type System.Byte[].
         /// </summary>
         public static byte[] Zalrinia_Sub_CA_for_Class_3_Certificate_2018 {
             get {
@@ -108,7 +108,7 @@ namespace RootCertInstaller.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized resource of t&lt;byte[]&gt; type.
+        ///   Looks up a localized resource of type System.Byte[].
         /// </summary>
         public static byte[] Root_CA_Bangladesh_2018 {
             get {
